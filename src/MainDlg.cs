@@ -52,6 +52,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 
 		private enum Columns:int { Name= 1, Model=2, Serial=3, IP=4, MAC=5, Ident=6, Reversed=256 }
 		private Columns sortingColumn = Columns.MAC;
+		private Font BoldItalicUderlineFont;
 
 		public MainDlg()
 		{
@@ -94,6 +95,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 
 			UpdateControls();
 			VISAShellCommands.UpdateVISAShell();
+			tmrIdentBlink.Start();
 		}
 
 		/// <summary>
@@ -774,10 +776,10 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 			int index = 0;
 			bool updated = false;
 			Font NormalFont = lvDevices.Font;
-			// A new Font is created on every call, so the reference comparisons against it below
-			// never match an earlier call's font. Rows shown in this font are therefore rewritten,
-			// and the list marked updated, on each call.
-			Font BoldItalicUderlineFont = new Font(NormalFont.Name, NormalFont.Size, FontStyle.Italic);
+			// The italic font is made once, so the reference comparisons against it below hold
+			// between calls.
+			if (BoldItalicUderlineFont == null)
+				BoldItalicUderlineFont = new Font(NormalFont.Name, NormalFont.Size, FontStyle.Italic);
 
 			DeviceSettings currentSelection = GetSelectedDeviceSettings();
 

@@ -1,0 +1,13 @@
+namespace Agilent.Synthetic.DeviceDiscoveryGUI
+{
+	/// <summary>
+	/// The GUI's version, as the project file sets it.
+	/// </summary>
+	public class VersionInfo
+	{
+		public static string Version
+		{
+			get { return typeof(VersionInfo).Assembly.GetName().Version.ToString(); }
+		}
+	}
+}
