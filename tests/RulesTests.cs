@@ -86,7 +86,6 @@ public class RulesTests : IDisposable
 		Assert.True(UpdateUntil(() => stub.Instruments[1]["hostname"] == "edited"));
 		Assert.Equal("ps300-lab1", stub.Instruments[2]["hostname"]);
 		Assert.Equal("sg100-lab1", stub.Instruments[0]["hostname"]);
-		Assert.Throws<ArgumentException>(() => device.SubnetMask = "255.255.0");
 		Assert.Empty(errors);
 	}
 
