@@ -31,7 +31,7 @@ namespace Agilent.Synthetic.DeviceDiscovery
 		/// Set when a setting is edited, until it is sent: meanwhile a reply leaves the settings
 		/// alone.
 		/// </summary>
-		protected bool edited;
+		private bool edited;
 
 		internal DeviceSettings(DeviceMonitor monitor)
 		{

@@ -102,7 +102,7 @@ namespace Agilent.Synthetic.DeviceDiscovery.VISAShell
 			VISAShellCommand found = null;
 			foreach (VISAShellCommand command in ShellCommands(model))
 			{
-				if (command.IsDefault && (found == null || found.Model == "*"))
+				if (command.IsDefault && (found == null || (found.Model == "*" && command.Model != "*")))
 					found = command;
 			}
 			if (found == null)
