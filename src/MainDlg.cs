@@ -695,21 +695,21 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 					{
 						case Columns.Ident:
 							if (sA.IdentifyOn == sB.IdentifyOn)
-								return 0;
+								break;
 							if (sA.IdentifyOn)
 								return 1;
 							return -1;
 						case Columns.IP:
 							// Only ReceivedSettings carry a current IP. When just one side has
-							// one, it sorts first. When neither has one, this returns 1 for both
-							// orderings, which is not a consistent ordering.
+							// one, it sorts first. When neither has one, the MAC tie-break below
+							// orders them.
 							if (sA is ReceivedSettings && sB is ReceivedSettings)
 								val = ((ReceivedSettings) sA).CurrentIP.ToString().CompareTo(((ReceivedSettings) sB).CurrentIP.ToString());
 							else
 							{
 								if (sA is ReceivedSettings)
 									return -1;
-								else
+								else if (sB is ReceivedSettings)
 									return 1;
 							}
 							break;

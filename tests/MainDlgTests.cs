@@ -25,6 +25,8 @@ public class MainDlgTests : IDisposable
 		StartStub();
 		dlg = new MainDlg();
 		dlg.Show();
+		// The window stops waiting at the first reply; the tests start with all three listed.
+		Pump(() => { Get<DeviceMonitor>("monitor").Update(2000); return List.Items.Count == 3; });
 	}
 
 	public void Dispose()
@@ -149,6 +151,17 @@ public class MainDlgTests : IDisposable
 		Assert.Equal(new[] { "Power Supply", "Signal Generator", "Spectrum Analyzer" }, new[] { Cell(0, 0), Cell(1, 0), Cell(2, 0) });
 		Call("lvDevices_ColumnClick", List, new ColumnClickEventArgs(0));
 		Assert.Equal(new[] { "Spectrum Analyzer", "Signal Generator", "Power Supply" }, new[] { Cell(0, 0), Cell(1, 0), Cell(2, 0) });
+
+		// Devices added by hand have no IP: sorting on IP orders them by MAC, both ways.
+		Get<Button>("btnAddDeviceManually").PerformClick();
+		Get<Button>("btnAddDeviceManually").PerformClick();
+		DeviceSettings[] devices = Get<DeviceMonitor>("monitor").Devices;
+		devices[0].MAC = "00-30-D3-90-00-02";
+		devices[1].MAC = "00-30-D3-90-00-01";
+		Call("lvDevices_ColumnClick", List, new ColumnClickEventArgs(3));
+		Assert.Equal(new[] { "00-30-D3-90-00-01", "00-30-D3-90-00-02" }, new[] { Cell(3, 4), Cell(4, 4) });
+		Call("lvDevices_ColumnClick", List, new ColumnClickEventArgs(3));
+		Assert.Equal(new[] { "00-30-D3-90-00-02", "00-30-D3-90-00-01" }, new[] { Cell(0, 4), Cell(1, 4) });
 	}
 
 	[Fact]
