@@ -52,7 +52,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 
 		private enum Columns:int { Name= 1, Model=2, Serial=3, IP=4, MAC=5, Ident=6, Reversed=256 }
 		private Columns sortingColumn = Columns.MAC;
-		private Font BoldItalicUderlineFont;
+		private Font ItalicFont;
 
 		public MainDlg()
 		{
@@ -778,8 +778,8 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 			Font NormalFont = lvDevices.Font;
 			// The italic font is made once, so the reference comparisons against it below hold
 			// between calls.
-			if (BoldItalicUderlineFont == null)
-				BoldItalicUderlineFont = new Font(NormalFont.Name, NormalFont.Size, FontStyle.Italic);
+			if (ItalicFont == null)
+				ItalicFont = new Font(NormalFont.Name, NormalFont.Size, FontStyle.Italic);
 
 			DeviceSettings currentSelection = GetSelectedDeviceSettings();
 
@@ -820,14 +820,14 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 						}
 						lvItem.SubItems[colName].Text = "Unknown";
 					}
-					if (lvItem.SubItems[colName].Font != BoldItalicUderlineFont)
+					if (lvItem.SubItems[colName].Font != ItalicFont)
 					{
 						if (!updated)
 						{
 							updated = true;
 							lvDevices.BeginUpdate();
 						}
-						lvItem.SubItems[colName].Font = BoldItalicUderlineFont;
+						lvItem.SubItems[colName].Font = ItalicFont;
 					}
 				} 
 				else 
@@ -885,14 +885,14 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 						}
 						lvItem.SubItems[colIP].Text = "Unknown";
 					}
-					if (lvItem.SubItems[colIP].Font != BoldItalicUderlineFont)
+					if (lvItem.SubItems[colIP].Font != ItalicFont)
 					{
 						if (!updated)
 						{
 							updated = true;
 							lvDevices.BeginUpdate();
 						}
-						lvItem.SubItems[colIP].Font = BoldItalicUderlineFont;
+						lvItem.SubItems[colIP].Font = ItalicFont;
 					}
 				}
 
@@ -1151,7 +1151,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 		/// <summary>
 		/// Starts true, so the first tick switches to the 750 ms "off" phase.
 		/// </summary>
-		private bool identLENOn = true;
+		private bool identLEDOn = true;
 		/// <summary>
 		/// Alternates the interval between 250 ms and 750 ms, stopping the timer while the interval
 		/// is changed. Each tick rebuilds the list so the Ident column and button states follow the
@@ -1160,8 +1160,8 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 		private void tmrIdentBlink_Tick(object sender, System.EventArgs e)
 		{
 			tmrIdentBlink.Stop();
-			identLENOn = !identLENOn;
-			if (identLENOn)
+			identLEDOn = !identLEDOn;
+			if (identLEDOn)
 			{
 				tmrIdentBlink.Interval = 250;
 			} 
