@@ -565,8 +565,6 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 			UpdatePropGrid();
 
 			UpdateControls();
-
-			DeviceSettings selectedDeviceSettings = GetSelectedDeviceSettings();
 		}
 
 		private void btnSendSettings_Click(object sender, System.EventArgs e)
@@ -1127,8 +1125,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 			DeviceSettings deviceSettings = GetSelectedDeviceSettings();
 			if (deviceSettings != null && deviceSettings is ReceivedSettings)
 			{
-				DeviceSettings ds = (ReceivedSettings) deviceSettings;
-				string ip =  ((ReceivedSettings) ds).CurrentIP.ToString();
+				string ip = ((ReceivedSettings) deviceSettings).CurrentIP.ToString();
 				// This is the VISA TCPIP INSTR resource format, board 0 and device name inst0. The
 				// true argument keeps the text on the clipboard after the program exits.
 				string visaAddress = "TCPIP0::" + ip + "::inst0::instr";
@@ -1141,8 +1138,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 			DeviceSettings deviceSettings = GetSelectedDeviceSettings();
 			if (deviceSettings != null && deviceSettings is ReceivedSettings)
 			{
-				DeviceSettings ds = (ReceivedSettings) deviceSettings;
-				string hostname =  ((ReceivedSettings) ds).CurrentHostname;
+				string hostname = ((ReceivedSettings) deviceSettings).CurrentHostname;
 				string visaAddress = "TCPIP0::" + hostname + "::inst0::instr";
 				Clipboard.SetDataObject(visaAddress, true);
 			}
