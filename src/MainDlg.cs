@@ -751,7 +751,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 			// Clicking the column already sorted on flips the Reversed bit. For example, with
 			// MAC|Reversed (261) the current sort reduces to 5, so a second click on MAC clears
 			// the bit and a third sets it again. Clicking any other column starts unreversed.
-			if ((int)sortingColumn == ((int)oldCol & ~(int)Columns.Reversed))
+			if (sortingColumn == (oldCol & ~Columns.Reversed))
 			{
 				if ((oldCol & Columns.Reversed) == Columns.Reversed)
 					sortingColumn &= ~Columns.Reversed;
